@@ -10,19 +10,19 @@ namespace OutputManagerWinForms
         [Option('u', "url", HelpText = "URL der API", Required = false)]
         public string Url { get; set; }
 
-        [Option('j', "job", DefaultValue = -1, HelpText = "JobID", Required = false)]
+        [Option('j', "job", Default = -1, HelpText = "JobID", Required = false)]
         public int PrintJobId { get; set; }
 
-        [Option('e', "error_msg", DefaultValue = "", HelpText = "Fehlertext", Required = false)]
+        [Option('e', "error_msg", Default = "", HelpText = "Fehlertext", Required = false)]
         public string ErrorMessage { get; set; }
 
-        [Option('i', "error_id", DefaultValue = 0, HelpText = "Fehler ID", Required = false)]
+        [Option('i', "error_id", Default = 0, HelpText = "Fehler ID", Required = false)]
         public int ErrorId { get; set; }
 
-        [Option("error_function", DefaultValue = "", HelpText = "Fehler Funktion", Required = false)]
+        [Option("error_function", Default = "", HelpText = "Fehler Funktion", Required = false)]
         public string ErrorFunction { get; set; }
 
-        [Option("restart", DefaultValue = -1, HelpText = "Restart ID", Required = false)]
+        [Option("restart", Default = -1, HelpText = "Restart ID", Required = false)]
         public int RestartId { get; set; }
 
         public ApplicationMode AppMode

@@ -1,0 +1,11 @@
+namespace OutputManagerWinForms
+{
+    public enum ApplicationMode
+    {
+        Printing,
+        SetPassword,
+        Reset,
+        Error,
+        ListOnly
+    }
+}
