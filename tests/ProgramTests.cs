@@ -203,7 +203,7 @@ namespace Tests
         public void QueueNewJobSendsEachJobOnceAndNoneNever()
         {
             MainWin window = new MainWin();
-            IntPtr handle = window.Handle;
+            IntPtr handle = window.Handle; // Invoke needs the window's handle
             App app = new App { mainWindow = window };
             TextWriter stdout = Console.Out;
             StringWriter page = new StringWriter();
