@@ -61,13 +61,13 @@ namespace CefSharp.WinForms
 {
     public class ChromiumWebBrowser : ListBox
     {
-        public string Address { get; private set; }
+        private string address;
 
         public event EventHandler<FrameLoadEndEventArgs> FrameLoadEnd;
 
         public void Load(string url)
         {
-            Address = url;
+            address = url;
             Write("Load " + url);
             if (IsHandleCreated)
             {
@@ -83,7 +83,7 @@ namespace CefSharp.WinForms
         protected override void OnHandleCreated(EventArgs e)
         {
             base.OnHandleCreated(e);
-            if (Address != null)
+            if (address != null)
             {
                 RaiseFrameLoadEnd();
             }
