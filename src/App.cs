@@ -42,6 +42,10 @@ namespace OutputManagerWinForms
             ex.setSendObject("errorId", errorId);
             ex.setSendObject("message", message);
             ex.setSendObject("function", function);
+            if (jobId != -1)
+            {
+                ex.setSendObject("jobId", jobId);
+            }
             Program.sendErrorReport(ex);
         }
 

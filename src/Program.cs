@@ -32,8 +32,9 @@ namespace OutputManagerWinForms
             get
             {
                 string url = @"Software\jalvotor\BFPrinter\" + API_VERSION + @"\" + appArgs.Url;
-                if (Registry.CurrentUser.OpenSubKey(url, true) == null) {
-                    Registry.CurrentUser.CreateSubKey(url, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                RegistryKey existing = Registry.CurrentUser.OpenSubKey(url, true);
+                if (existing == null) {
+                    Registry.CurrentUser.CreateSubKey(url, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
                     RegistryKey key = Registry.CurrentUser.OpenSubKey(url, true);
 
                     key.SetValue("username", "");
@@ -42,7 +43,9 @@ namespace OutputManagerWinForms
                     key.Close();
 
                     RegistryKey new_key = Registry.CurrentUser.OpenSubKey(url, true);
+                    new_key.Close();
                 }
+                existing?.Close();
                 return url;
             }
         }
@@ -71,12 +74,12 @@ namespace OutputManagerWinForms
             Application.SetCompatibleTextRenderingDefault(false);
 
             CefSettings settings = new CefSettings();
+#if DEBUG
             settings.RemoteDebuggingPort = 8088;
+#endif
             settings.Locale = "de";
             settings.UserAgent = "Outputmanager-PrintGUI-x86;" + utils.__getContainerBuild();
             settings.CachePath = Path.GetFullPath("cache");
-            settings.CefCommandLineArgs.Add("disable-web-security", "disable-web-security");
-            settings.CefCommandLineArgs.Add("allow-running-insecure-content");
             settings.LogSeverity = LogSeverity.Verbose;
             CefSharpSettings.LegacyJavascriptBindingEnabled = true;
             Cef.EnableHighDPISupport();
@@ -175,6 +178,7 @@ namespace OutputManagerWinForms
                 key.Close();
                 return url;
             } catch (Exception) {
+                key?.Close();
                 return null;
             }
         }
@@ -183,7 +187,6 @@ namespace OutputManagerWinForms
         {
             appMode = appArgs.AppMode;
             Console.WriteLine("handlefirstprintjob gerufen");
-            _app.QueueNewJob(appArgs.PrintJobId);
             _app.BringToFront();
             MainWindow.Invoke((MethodInvoker) delegate {
                 MainWindow.initJsVariables();
@@ -200,7 +203,7 @@ namespace OutputManagerWinForms
             }
             if (args.AppMode == ApplicationMode.Error)
             {
-                _app.PushError(args.ErrorId, args.ErrorMessage, args.ErrorFunction, appArgs.PrintJobId);
+                _app.PushError(args.ErrorId, args.ErrorMessage, args.ErrorFunction, args.PrintJobId);
             }
             if (args.AppMode == ApplicationMode.Reset)
             {
@@ -230,7 +233,7 @@ namespace OutputManagerWinForms
             }
             try
             {
-                if (appArgs.PrintJobId != -1)
+                if (appArgs.PrintJobId != -1 && !ex.sendObject.ContainsKey("jobId"))
                 {
                     ex.setSendObject("jobId", appArgs.PrintJobId);
                 }

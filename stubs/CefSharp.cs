@@ -2,7 +2,6 @@
 // run here: it renders nothing and runs no script. It only writes each address it loads and
 // each script it is given to standard output and shows them as lines in the control.
 using System;
-using System.Collections.Generic;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -13,14 +12,6 @@ namespace CefSharp
         Verbose
     }
 
-    public class CommandLineArgDictionary : Dictionary<string, string>
-    {
-        public void Add(string name)
-        {
-            Add(name, "1");
-        }
-    }
-
     public class CefSettings
     {
         public int RemoteDebuggingPort { get; set; }
@@ -28,7 +19,6 @@ namespace CefSharp
         public string UserAgent { get; set; }
         public string CachePath { get; set; }
         public LogSeverity LogSeverity { get; set; }
-        public CommandLineArgDictionary CefCommandLineArgs { get; } = new CommandLineArgDictionary();
     }
 
     public static class CefSharpSettings

@@ -100,11 +100,11 @@ namespace Tests
             return home;
         }
 
-        private static bool StoredReportIsSent(string home)
+        private static BsonDocument StoredReport(string home)
         {
             using (LiteDatabase db = new LiteDatabase(Path.Combine(home, ".local/share/bfprint/errors.db")))
             {
-                return db.GetCollection("errors").FindAll().Single()["isSent"].AsBoolean;
+                return db.GetCollection("errors").FindAll().Single();
             }
         }
 
@@ -130,14 +130,16 @@ namespace Tests
             using (Run first = new Run(home, "-u http://127.0.0.1:1 -m print -j 42"))
             {
                 first.WaitFor("appMode = 'Printing'");
-                foreach (string args in new[] { "-m error -i 3 -e \"Papier 'klemmt'\" --error_function drucken", "-m reset", "--restart 7", "-m print -j 43" })
+                foreach (string args in new[] { "-m error -j 44 -i 3 -e \"Papier 'klemmt'\" --error_function drucken", "-m reset", "--restart 7", "-m print -j 43" })
                 {
                     using (Run second = new Run(home, args))
                     {
                         Assert.True(second.Exited(), args);
                     }
                 }
-                first.WaitFor("pushError(3, \"Papier \\u0027klemmt\\u0027\", \"drucken\", 42);");
+                first.WaitFor("pushError(3, \"Papier \\u0027klemmt\\u0027\", \"drucken\", 44);");
+                first.WaitFor("Error Report gesendet");
+                Assert.Equal(44, StoredReport(home)["jobId"].AsInt32);
                 first.WaitFor("reInit();");
                 first.WaitFor("askForRestart(7);");
                 first.WaitFor("queueNewJob(43);");
@@ -164,6 +166,8 @@ namespace Tests
             using (Run run = new Run(NewHome(), "-u " + server.Url + " -m error -i 3 -e Papierstau --error_function drucken -j 42"))
             {
                 Assert.Equal("{\"errorId\":3,\"message\":\"Papierstau\",\"function\":\"drucken\",\"jobId\":42}", server.NextReport());
+                run.WaitFor("Error Report gesendet");
+                Assert.Equal(0, run.Count("queueNewJob"));
             }
         }
 
@@ -180,7 +184,7 @@ namespace Tests
             {
                 run.WaitFor("Error Report gesendet");
             }
-            Assert.False(StoredReportIsSent(home));
+            Assert.False(StoredReport(home)["isSent"].AsBoolean);
 
             using (Server server = new Server(url))
             using (Run run = new Run(home, "-u " + url))
@@ -188,7 +192,7 @@ namespace Tests
                 Assert.Contains("\"message\":\"Papierstau\"", server.NextReport());
                 run.WaitFor("Load " + url);
             }
-            Assert.True(StoredReportIsSent(home));
+            Assert.True(StoredReport(home)["isSent"].AsBoolean);
         }
 
         [Fact]
