@@ -41,9 +41,6 @@ namespace OutputManagerWinForms
                     key.SetValue("password", "");
                     key.Flush();
                     key.Close();
-
-                    RegistryKey new_key = Registry.CurrentUser.OpenSubKey(url, true);
-                    new_key.Close();
                 }
                 existing?.Close();
                 return url;
