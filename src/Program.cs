@@ -31,7 +31,7 @@ namespace OutputManagerWinForms
         {
             get
             {
-                string url = @"Software\jalvotor\BFPrinter\" + API_VERSION + @"\" + appArgs.Url;
+                string url = REGISTRY_HIVE_ROOT + @"\" + API_VERSION + @"\" + appArgs.Url;
                 RegistryKey existing = Registry.CurrentUser.OpenSubKey(url, true);
                 if (existing == null) {
                     Registry.CurrentUser.CreateSubKey(url, RegistryKeyPermissionCheck.ReadWriteSubTree).Close();
@@ -51,7 +51,7 @@ namespace OutputManagerWinForms
         {
             get
             {
-                return "Software\\jalvotor\\BFPrinter\\" + API_VERSION;
+                return REGISTRY_HIVE_ROOT + "\\" + API_VERSION;
             }
         }
 
